@@ -1,4 +1,3 @@
-using RoxorEngine;
 using Microsoft.Xna.Framework;
 
 namespace TentacleUprising

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using RoxorEngine;
 
 namespace TentacleUprising
 {
@@ -178,11 +177,11 @@ namespace TentacleUprising
         {
             if (Enabled && Visible)
             {
-                if (input.GetActionState(m_rightHandle) == InputActionState.Pressed)
+                if (input.GetActionState(m_rightHandle) == InputManager.ActionState.Tap)
                 {
                     NextChoice();
                 }
-                else if (input.GetActionState(m_leftHandle) == InputActionState.Pressed)
+                else if (input.GetActionState(m_leftHandle) == InputManager.ActionState.Tap)
                 {
                     PreviousChoice();
                 }

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Xml.Serialization;
-using RoxorEngine;
 using Microsoft.Xna.Framework;
 
 namespace TentacleUprising

@@ -200,7 +200,7 @@ namespace TentacleUprising
                 UIManager.Update(simStep);
 
                 // Pause/unpause the game when the P key is pressed
-                if (InputManager.GetActionState(m_pauseHandle) == InputManager.ActionState.Pressed)
+                if (InputManager.GetActionState(m_pauseHandle) == InputManager.ActionState.Tap)
                     if (GameState.Phase == GamePhase.Paused)
                     {
                         GameState.Phase = GamePhase.Gameplay;
@@ -248,9 +248,9 @@ namespace TentacleUprising
                 }
 
                 // Game phases implemented here
-                if (GameState.Phase == GamePhase.Splash)
+                if (GameState.Phase == GamePhase.SplashScreen)
                 {
-                    if (InputManager.GetActionState(m_confirmHandle) == InputManager.ActionState.Pressed)
+                    if (InputManager.GetActionState(m_confirmHandle) == InputManager.ActionState.Tap)
                     {
                         GameState.Phase = GamePhase.TitleScreen;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework;
-using RoxorEngine;
 
 namespace TentacleUprising
 {
@@ -151,15 +150,15 @@ namespace TentacleUprising
             // separately, so it can run on the same frame as a move.
             if ( Enabled && Visible )
             {
-                if ( input.GetActionState( m_downHandle ) == InputActionState.Pressed )
+                if ( input.GetActionState( m_downHandle ) == InputManager.ActionState.Tap )
                 {
                     NextItem();
                 }
-                else if ( input.GetActionState( m_upHandle ) == InputActionState.Pressed )
+                else if ( input.GetActionState( m_upHandle ) == InputManager.ActionState.Tap )
                 {
                     PreviousItem();
                 }
-                if ( input.GetActionState( m_confirmHandle ) == InputActionState.Pressed )
+                if ( input.GetActionState( m_confirmHandle ) == InputManager.ActionState.Tap )
                 {
                     Confirm();
                 }

@@ -17,7 +17,7 @@ namespace TentacleUprising
     {
         #region Fields
         /// <summary>
-        /// Filled once in the constructor with only the adapter modes that are Bgr565 at 60 Hz.
+        /// Filled once in the constructor with the adapter modes that are SurfaceFormat.Color.
         /// SetDisplayMode accepts only sizes found in this list.
         /// </summary>
         protected List<DisplayMode> m_displayModes = new List<DisplayMode>();
@@ -266,18 +266,20 @@ namespace TentacleUprising
             m_BackBufferHeight = GraphicsAdapter.DefaultAdapter.CurrentDisplayMode.Height;
 
             m_deviceManager = graphics;
+            // The terrain's thirty-two-bit indices need the HiDef profile.
+            m_deviceManager.GraphicsProfile = GraphicsProfile.HiDef;
             m_deviceManager.IsFullScreen = Options.Fullscreen;
             m_deviceManager.PreferredBackBufferWidth = Options.DisplayMode.Width;
             m_deviceManager.PreferredBackBufferHeight = Options.DisplayMode.Height;
             MainCamera.Aspect = GraphicsAdapter.DefaultAdapter.CurrentDisplayMode.AspectRatio;
             CurrentCamera = MainCamera;
 
-            // The desktop mode need not be Bgr565 at 60 Hz, so it can be missing from this list.
-            // SetDisplayMode with the desktop size then returns false.
+            // MonoGame reports the adapter's desktop modes as SurfaceFormat.Color, with no refresh
+            // rate.
             DisplayModeCollection modes = GraphicsAdapter.DefaultAdapter.SupportedDisplayModes;
             foreach (DisplayMode mode in modes)
             {
-                if (mode.Format == SurfaceFormat.Bgr565 && mode.RefreshRate == 60)
+                if (mode.Format == SurfaceFormat.Color)
                 {
                     m_displayModes.Add(mode);
                 }
@@ -438,24 +440,21 @@ namespace TentacleUprising
             // the whole scene when edge or glow post-processing has to sample it. Both match the
             // back buffer size and multisampling.
             m_ScratchRenderTarget = new RenderTarget2D(m_deviceManager.GraphicsDevice,
-                m_BackBufferWidth, m_BackBufferHeight, 1, SurfaceFormat.Color,
-                m_deviceManager.GraphicsDevice.PresentationParameters.MultiSampleType,
-                m_deviceManager.GraphicsDevice.PresentationParameters.MultiSampleQuality);
+                m_BackBufferWidth, m_BackBufferHeight, false, SurfaceFormat.Color, DepthFormat.Depth24,
+                m_deviceManager.GraphicsDevice.PresentationParameters.MultiSampleCount, RenderTargetUsage.DiscardContents);
             // Quarter-size target for glow, so 1280x720 gives 320x180. Integer division drops
             // remainders, so a width of 1366 gives 341.
             m_DownsampledRT = new RenderTarget2D(m_deviceManager.GraphicsDevice,
-                m_BackBufferWidth / DOWNSAMPLE_FACTOR, m_BackBufferHeight / DOWNSAMPLE_FACTOR, 1, SurfaceFormat.Color,
-                m_deviceManager.GraphicsDevice.PresentationParameters.MultiSampleType,
-                m_deviceManager.GraphicsDevice.PresentationParameters.MultiSampleQuality);
+                m_BackBufferWidth / DOWNSAMPLE_FACTOR, m_BackBufferHeight / DOWNSAMPLE_FACTOR, false, SurfaceFormat.Color, DepthFormat.Depth24,
+                m_deviceManager.GraphicsDevice.PresentationParameters.MultiSampleCount, RenderTargetUsage.DiscardContents);
             m_SceneRT = new RenderTarget2D(m_deviceManager.GraphicsDevice,
-                m_BackBufferWidth, m_BackBufferHeight, 1, SurfaceFormat.Color,
-                m_deviceManager.GraphicsDevice.PresentationParameters.MultiSampleType,
-                m_deviceManager.GraphicsDevice.PresentationParameters.MultiSampleQuality);
+                m_BackBufferWidth, m_BackBufferHeight, false, SurfaceFormat.Color, DepthFormat.Depth24,
+                m_deviceManager.GraphicsDevice.PresentationParameters.MultiSampleCount, RenderTargetUsage.DiscardContents);
 
-            // 80 bytes holds the four quad vertices at 20 bytes each.
-            m_quadVB = new VertexBuffer(m_deviceManager.GraphicsDevice, 80, BufferUsage.None);
-            m_fullscreenQuadVB = new VertexBuffer(m_deviceManager.GraphicsDevice, 80, BufferUsage.None);
-            m_quadVertDecl = new VertexDeclaration(m_deviceManager.GraphicsDevice, VertexPosTex.VertexElements);
+            // Each buffer holds the four quad vertices at 20 bytes each.
+            m_quadVertDecl = new VertexDeclaration(VertexPosTex.SizeInBytes, VertexPosTex.VertexElements);
+            m_quadVB = new VertexBuffer(m_deviceManager.GraphicsDevice, m_quadVertDecl, 4, BufferUsage.None);
+            m_fullscreenQuadVB = new VertexBuffer(m_deviceManager.GraphicsDevice, m_quadVertDecl, 4, BufferUsage.None);
 
             // Moves the quad left and up by 0.5 over the downsampled size, following the Direct3D
             // 9 pixel-centre convention. At 1280x720 that is 0.5/320 = 0.0015625 and 0.5/180 ≈
@@ -490,7 +489,7 @@ namespace TentacleUprising
             // passes leave the fullscreen quad unchanged.
             m_fullscreenQuadVB.SetData<VertexPosTex>(m_quadVerts);
 
-            m_deviceManager.GraphicsDevice.RenderState.CullMode = CullMode.CullCounterClockwiseFace;
+            m_deviceManager.GraphicsDevice.RasterizerState = RasterizerState.CullCounterClockwise;
             Viewport viewport = new Viewport();
             viewport.Height = 1;
             viewport.Width = 1;
@@ -499,6 +498,51 @@ namespace TentacleUprising
             viewport.MinDepth = 0.0001f;
             viewport.MaxDepth = 100;
             m_deviceManager.GraphicsDevice.Viewport = viewport;
+        }
+
+        /// <summary>
+        /// XNA 3.1 shared the parameters set on the standard effect with the other effects through
+        /// an effect pool. MonoGame has none, so each value is copied to the same-named parameter
+        /// of the effect about to draw.
+        /// </summary>
+        protected void ShareParameters(Effect effect)
+        {
+            foreach (EffectParameter from in m_standardEffect.Parameters)
+            {
+                EffectParameter to = effect.Parameters[from.Name];
+                if (to == null)
+                {
+                    continue;
+                }
+                if (from.ParameterClass == EffectParameterClass.Object)
+                {
+                    to.SetValue(from.GetValueTexture2D());
+                }
+                else if (from.ParameterClass == EffectParameterClass.Matrix)
+                {
+                    to.SetValue(from.GetValueMatrix());
+                }
+                else if (from.Elements.Count > 0 && from.ColumnCount == 4)
+                {
+                    to.SetValue(from.GetValueVector4Array());
+                }
+                else if (from.Elements.Count > 0)
+                {
+                    to.SetValue(from.GetValueSingleArray());
+                }
+                else if (from.ParameterType == EffectParameterType.Int32)
+                {
+                    to.SetValue(from.GetValueInt32());
+                }
+                else if (from.ColumnCount == 4)
+                {
+                    to.SetValue(from.GetValueVector4());
+                }
+                else
+                {
+                    to.SetValue(from.GetValueSingle());
+                }
+            }
         }
 
         /// <summary>
@@ -656,7 +700,7 @@ namespace TentacleUprising
 
             // Blending is off while the normal/depth image is drawn so its values are written
             // unmodified.
-            m_deviceManager.GraphicsDevice.RenderState.AlphaBlendEnable = false;
+            m_deviceManager.GraphicsDevice.BlendState = BlendState.Opaque;
 
             // Render the items that cast shadows to a temporary buffer
             RenderShadowCasters();
@@ -664,23 +708,20 @@ namespace TentacleUprising
             // Render the texture to be used for the toon rendering to a second temporary buffer
             RenderToonNormalTexture();
 
-            m_deviceManager.GraphicsDevice.RenderState.AlphaBlendEnable = true;
-            m_deviceManager.GraphicsDevice.RenderState.SourceBlend = Blend.SourceAlpha;
-            m_deviceManager.GraphicsDevice.RenderState.DestinationBlend = Blend.InverseSourceAlpha;
+            m_deviceManager.GraphicsDevice.BlendState = BlendState.NonPremultiplied;
 
             // The scene is drawn off screen only when a later pass samples it, meaning the High
             // toon edge pass or glow. Otherwise it goes straight to the back buffer.
             if (Options.Glow || Options.ToonDetail == DetailLevel.High)
             {
-                m_deviceManager.GraphicsDevice.SetRenderTarget(0, m_SceneRT);
+                m_deviceManager.GraphicsDevice.SetRenderTarget(m_SceneRT);
             }
             else
             {
-                m_deviceManager.GraphicsDevice.SetRenderTarget(0, null);
+                m_deviceManager.GraphicsDevice.SetRenderTarget(null);
             }
-            // Read only after the scratch target has been replaced as render target 0, because XNA
-            // 3.1 gives a render target's texture only once it is no longer set.
-            m_ScratchTexture = m_ScratchRenderTarget.GetTexture();
+            // The render target is itself the texture that later passes sample.
+            m_ScratchTexture = m_ScratchRenderTarget;
             m_deviceManager.GraphicsDevice.Clear(ClearColor);
             // Order matters here. The skybox is drawn without depth writes so everything after it
             // covers it. Lines come before the edge pass so they are in the scene it samples. UI
@@ -707,10 +748,10 @@ namespace TentacleUprising
             // Culling is off so the box's inside faces show, and depth writes are off so
             // everything drawn later covers the sky. Culling goes back to its previous value at
             // the end, but depth writes are set to true whatever they were before.
-            CullMode originalCull = m_deviceManager.GraphicsDevice.RenderState.CullMode;
-            m_deviceManager.GraphicsDevice.RenderState.CullMode = CullMode.None;
+            RasterizerState originalCull = m_deviceManager.GraphicsDevice.RasterizerState;
+            m_deviceManager.GraphicsDevice.RasterizerState = RasterizerState.CullNone;
 
-            m_deviceManager.GraphicsDevice.RenderState.DepthBufferWriteEnable = false;
+            m_deviceManager.GraphicsDevice.DepthStencilState = DepthStencilState.DepthRead;
 
             // Zeroing the view translation keeps the skybox centred on the camera wherever it
             // moves.
@@ -739,16 +780,16 @@ namespace TentacleUprising
                                 // and set their own effect before drawing.
                                 mesh.MeshParts[j].Effect = m_skyboxEffect;
                             }
-                            // With SaveStateMode.None, device state changed by the effect is not
-                            // restored.
-                            mesh.Draw(SaveStateMode.None);
+                            // Device state changed by the effect is not restored.
+                            ShareParameters(m_skyboxEffect);
+                            mesh.Draw();
                         }
                     }
                 }
             }
 
-            m_deviceManager.GraphicsDevice.RenderState.CullMode = originalCull;
-            m_deviceManager.GraphicsDevice.RenderState.DepthBufferWriteEnable = true;
+            m_deviceManager.GraphicsDevice.RasterizerState = originalCull;
+            m_deviceManager.GraphicsDevice.DepthStencilState = DepthStencilState.Default;
         }
 
         /// <summary>
@@ -760,7 +801,7 @@ namespace TentacleUprising
         {
             m_toonEffect.CurrentTechnique = m_toonTechNormalDepth;
 
-            m_deviceManager.GraphicsDevice.SetRenderTarget(0, m_ScratchRenderTarget);
+            m_deviceManager.GraphicsDevice.SetRenderTarget(m_ScratchRenderTarget);
             m_deviceManager.GraphicsDevice.Clear(Color.White);
             for (int i = 0; i < toonEntities.Count; i++)
             {
@@ -789,7 +830,8 @@ namespace TentacleUprising
                                     mesh.MeshParts[k].Effect = m_toonEffect;
                                 }
                             }
-                            mesh.Draw(SaveStateMode.None);
+                            ShareParameters(m_toonEffect);
+                            mesh.Draw();
                         }
                     }
                 }
@@ -851,7 +893,8 @@ namespace TentacleUprising
                                     mesh.MeshParts[k].Effect = m_toonEffect;
                                 }
                             }
-                            mesh.Draw(SaveStateMode.None);
+                            ShareParameters(m_toonEffect);
+                            mesh.Draw();
                         }
                     }
                 }
@@ -877,26 +920,19 @@ namespace TentacleUprising
 
                 // A Width x Height grid has (Width-1)(Height-1) cells of two triangles. For
                 // example, 65x65 gives 2*64*64 = 8192 triangles, or 24576 indices.
-                m_worldEffect.Begin();
-                m_worldEffect.CurrentTechnique.Passes[0].Begin();
+                ShareParameters(m_worldEffect);
+                m_worldEffect.CurrentTechnique.Passes[0].Apply();
 
                 // The number of triangles required (2 triangles per cell)
                 int numTriangles = 2 * (m_level.Terrain.Width - 1) * (m_level.Terrain.Height - 1);
 
                 // Draw the triangle list for terrain
-                m_deviceManager.GraphicsDevice.Vertices[0].SetSource(m_level.Terrain.VertexBuffer, 
-                    0, Vertex.SizeInBytes);
-                
-                m_deviceManager.GraphicsDevice.VertexDeclaration = new VertexDeclaration(
-                    m_deviceManager.GraphicsDevice, Vertex.VertexElements);
+                m_deviceManager.GraphicsDevice.SetVertexBuffer(m_level.Terrain.VertexBuffer);
                 
                 m_deviceManager.GraphicsDevice.Indices = m_level.Terrain.IndexBuffer;
                 
                 m_deviceManager.GraphicsDevice.DrawIndexedPrimitives(
                     PrimitiveType.TriangleList, 0, 0, numTriangles * 3, 0, numTriangles);
-                
-                m_worldEffect.CurrentTechnique.Passes[0].End();
-                m_worldEffect.End();
             }
         }
 
@@ -944,7 +980,7 @@ namespace TentacleUprising
                                 }
                             }
                             // Draw this mesh
-                            mesh.Draw(SaveStateMode.None);
+                            mesh.Draw();
                         }
                     }
                 }
@@ -958,9 +994,7 @@ namespace TentacleUprising
         public void RenderLines()
         {
             m_lineEffect.CurrentTechnique = m_lineTech;
-            // Effect must be in proper state for this part....
-            m_lineEffect.Begin();
-            m_lineTech.Passes[0].Begin();
+            ShareParameters(m_lineEffect);
 
             foreach (RenderEntry r in lineEntities)
             {
@@ -972,19 +1006,13 @@ namespace TentacleUprising
                 m_quadVerts[1].TexCoords.Y = 0.0f;
                 m_quadVB.SetData<VertexPosTex>(m_quadVerts);
 
-                m_deviceManager.GraphicsDevice.Vertices[0].SetSource(m_quadVB, 0, VertexPosTex.SizeInBytes);
-                m_deviceManager.GraphicsDevice.VertexDeclaration = m_quadVertDecl;
+                m_deviceManager.GraphicsDevice.SetVertexBuffer(m_quadVB);
 
-                // CommitChanges is required because the effect pass has already begun.
-                m_lineEffect.CommitChanges();
+                m_lineTech.Passes[0].Apply();
                 m_deviceManager.GraphicsDevice.DrawPrimitives(PrimitiveType.LineList, 0, 1);
-                // The buffer is unbound after each draw because XNA 3.1 refuses SetData on a
-                // vertex buffer that is set on the device, and the next line rewrites it.
-                m_deviceManager.GraphicsDevice.Vertices[0].SetSource(null, 0, VertexPosTex.SizeInBytes);
+                // The buffer is unbound after each draw, and the next line rewrites it.
+                m_deviceManager.GraphicsDevice.SetVertexBuffer(null);
             }
-
-            m_lineTech.Passes[0].End();
-            m_lineEffect.End();
         }
 
         public void RenderParticles()
@@ -1047,20 +1075,17 @@ namespace TentacleUprising
             // values in them. The data is set before the buffer is bound.
             m_quadVB.SetData<VertexPosTex>(m_quadVerts);
 
-            m_deviceManager.GraphicsDevice.Vertices[0].SetSource(m_quadVB, 0, VertexPosTex.SizeInBytes);
-            m_deviceManager.GraphicsDevice.VertexDeclaration = m_quadVertDecl;
+            m_deviceManager.GraphicsDevice.SetVertexBuffer(m_quadVB);
 
             Matrix billboardMatrix;
 
-            CullMode originalCull = m_deviceManager.GraphicsDevice.RenderState.CullMode;
+            RasterizerState originalCull = m_deviceManager.GraphicsDevice.RasterizerState;
             // Culling is off so a billboard shows whatever winding its rotation leaves it with.
-            m_deviceManager.GraphicsDevice.RenderState.CullMode = CullMode.None;
-            m_deviceManager.GraphicsDevice.RenderState.DestinationBlend = Blend.InverseSourceAlpha;
+            m_deviceManager.GraphicsDevice.RasterizerState = RasterizerState.CullNone;
+            m_deviceManager.GraphicsDevice.BlendState = BlendState.NonPremultiplied;
 
             // Loop over all of the particle entities
             Texture currentTex = null;
-            m_particleEffect.Begin();
-            m_particleTech.Passes[0].Begin();
             foreach (RenderEntry r in sortedParticles)
             {
                 // Each particle is turned to face the camera from its own position. Scale and
@@ -1084,21 +1109,17 @@ namespace TentacleUprising
                 m_QuadOffsets.SetValue(new Vector4(r.QuadWidth / 2, r.QuadHeight / 2, r.QuadWidth, r.QuadHeight));
                 m_Brightness.SetValue(r.Brightness);
                 m_Alpha.SetValue(r.Alpha);
-                // CommitChanges pushes the per-particle values because the pass has already begun.
-                m_particleEffect.CommitChanges();
+                // Applying the pass pushes the per-particle values.
+                ShareParameters(m_particleEffect);
+                m_particleEffect.CurrentTechnique.Passes[0].Apply();
 
                 m_deviceManager.GraphicsDevice.DrawPrimitives(PrimitiveType.TriangleStrip, 0, 2);
                 
             }
-            // End particle rendering
-            m_particleTech.Passes[0].End();
-            m_particleEffect.End();
+            m_deviceManager.GraphicsDevice.BlendState = BlendState.NonPremultiplied;
 
-            m_deviceManager.GraphicsDevice.RenderState.DestinationBlend = Blend.InverseSourceAlpha;
-
-            // Unbound so later SetData calls on m_quadVB are allowed.
-            m_deviceManager.GraphicsDevice.Vertices[0].SetSource(null, 0, VertexPosTex.SizeInBytes);
-            m_deviceManager.GraphicsDevice.RenderState.CullMode = originalCull;
+            m_deviceManager.GraphicsDevice.SetVertexBuffer(null);
+            m_deviceManager.GraphicsDevice.RasterizerState = originalCull;
         }
 
         /// <summary>
@@ -1117,33 +1138,29 @@ namespace TentacleUprising
                     1.0f / m_BackBufferWidth, 1.0f / m_BackBufferHeight,
                     m_BackBufferWidth, m_BackBufferHeight));
 
-                m_deviceManager.GraphicsDevice.Vertices[0].SetSource(m_fullscreenQuadVB, 0, VertexPosTex.SizeInBytes);
-                m_deviceManager.GraphicsDevice.VertexDeclaration = m_quadVertDecl;
-
                 // Set render state
-                m_deviceManager.GraphicsDevice.RenderState.DepthBufferWriteEnable = false;
+                m_deviceManager.GraphicsDevice.DepthStencilState = DepthStencilState.DepthRead;
 
                 // Set the render target to be null
-                m_deviceManager.GraphicsDevice.SetRenderTarget(0, null);
+                m_deviceManager.GraphicsDevice.SetRenderTarget(null);
                 m_deviceManager.GraphicsDevice.Clear(Color.Black);
+                m_deviceManager.GraphicsDevice.SetVertexBuffer(m_fullscreenQuadVB);
                 // Send in the original on screen scene, the normal depth texture
-                m_SceneTex = m_SceneRT.GetTexture();
+                m_SceneTex = m_SceneRT;
                 m_SceneTexture.SetValue(m_SceneTex);
                 m_NormalDepthTexture.SetValue(m_ScratchTexture);
 
                 // Set the current post process effect to edge
                 m_postprocessEffect.CurrentTechnique = m_edgeTech;
-                m_postprocessEffect.Begin();
-                m_edgeTech.Passes[0].Begin();
+                ShareParameters(m_postprocessEffect);
+                m_edgeTech.Passes[0].Apply();
                 m_deviceManager.GraphicsDevice.DrawPrimitives(
                     PrimitiveType.TriangleStrip, 0, 2);
-                m_edgeTech.Passes[0].End();
-                m_postprocessEffect.End();
 
-                m_deviceManager.GraphicsDevice.Vertices[0].SetSource(null, 0, VertexPosTex.SizeInBytes);
+                m_deviceManager.GraphicsDevice.SetVertexBuffer(null);
 
                 // Return render state to default settings
-                m_deviceManager.GraphicsDevice.RenderState.DepthBufferWriteEnable = true;
+                m_deviceManager.GraphicsDevice.DepthStencilState = DepthStencilState.Default;
             }
         }
 
@@ -1154,11 +1171,11 @@ namespace TentacleUprising
             if (Options.Glow)
             {
                 // Begin by downsampling the temp texture to be drawn to the screen
-                m_deviceManager.GraphicsDevice.SetRenderTarget(0, m_DownsampledRT);
+                m_deviceManager.GraphicsDevice.SetRenderTarget(m_DownsampledRT);
                 m_deviceManager.GraphicsDevice.Clear(Color.Black);
 
                 // Send in the backbuffer (meaning this should act on the entire scene)
-                m_SceneTex = m_SceneRT.GetTexture();
+                m_SceneTex = m_SceneRT;
                 m_SceneTexture.SetValue(m_SceneTex);
                 // Offsets for the quarter-size target, which at 1280x720 are (1/320, 1/180, 320,
                 // 180).
@@ -1167,44 +1184,34 @@ namespace TentacleUprising
                     1.0f / (m_BackBufferHeight / DOWNSAMPLE_FACTOR),
                     m_BackBufferWidth / DOWNSAMPLE_FACTOR,
                     m_BackBufferHeight / DOWNSAMPLE_FACTOR));
-                m_deviceManager.GraphicsDevice.Vertices[0].SetSource(m_fullscreenQuadVB, 0, VertexPosTex.SizeInBytes);
-                m_deviceManager.GraphicsDevice.VertexDeclaration = m_quadVertDecl;
+                m_deviceManager.GraphicsDevice.SetVertexBuffer(m_fullscreenQuadVB);
 
                 // Set the current post process effect to downsample
                 m_postprocessEffect.CurrentTechnique = m_downsampleTech;
-                m_postprocessEffect.Begin();
-                m_downsampleTech.Passes[0].Begin();
+                m_downsampleTech.Passes[0].Apply();
                 m_deviceManager.GraphicsDevice.DrawPrimitives(
                     PrimitiveType.TriangleStrip, 0, 2);
-                m_downsampleTech.Passes[0].End();
-                m_postprocessEffect.End();
 
                 // Now send the blurred texture into the main scene (additive blending on the
                 // destination gives the glow effect)
-                m_deviceManager.GraphicsDevice.SetRenderTarget(0, null);
+                m_deviceManager.GraphicsDevice.SetRenderTarget(null);
                 m_deviceManager.GraphicsDevice.Clear(Color.Black);
-                m_deviceManager.GraphicsDevice.RenderState.AlphaBlendEnable = true;
-                m_deviceManager.GraphicsDevice.RenderState.SourceBlend = Blend.SourceAlpha;
                 // A destination factor of One adds the glow to what is already in the target.
-                m_deviceManager.GraphicsDevice.RenderState.DestinationBlend = Blend.One;
+                m_deviceManager.GraphicsDevice.BlendState = BlendState.Additive;
 
-                m_DownsampledTex = m_DownsampledRT.GetTexture();
+                m_DownsampledTex = m_DownsampledRT;
                 m_DownsampleTexture.SetValue(m_DownsampledTex);
 
                 // Set the current post process effect to glow
                 m_postprocessEffect.CurrentTechnique = m_glowTech;
-                m_postprocessEffect.Begin();
-                m_glowTech.Passes[0].Begin();
+                m_glowTech.Passes[0].Apply();
+                m_deviceManager.GraphicsDevice.SetVertexBuffer(m_fullscreenQuadVB);
                 m_deviceManager.GraphicsDevice.DrawPrimitives(
                     PrimitiveType.TriangleStrip, 0, 2);
-                m_glowTech.Passes[0].End();
-                m_postprocessEffect.End();
 
                 // Return graphics device to the state it should be after a scene has been rendered
-                m_deviceManager.GraphicsDevice.RenderState.AlphaBlendEnable = true;
                 // RenderUI draws with the SourceAlpha/InverseSourceAlpha blend restored here.
-                m_deviceManager.GraphicsDevice.RenderState.SourceBlend = Blend.SourceAlpha;
-                m_deviceManager.GraphicsDevice.RenderState.DestinationBlend = Blend.InverseSourceAlpha;
+                m_deviceManager.GraphicsDevice.BlendState = BlendState.NonPremultiplied;
             }
         }
 
@@ -1213,9 +1220,7 @@ namespace TentacleUprising
             m_uiEffect.CurrentTechnique = m_uiTech;
             // Depth testing is off so UI quads and text always draw over the scene, and it is
             // turned back on at the end.
-            m_deviceManager.GraphicsDevice.RenderState.DepthBufferEnable = false;
-            m_uiEffect.Begin();
-            m_uiTech.Passes[0].Begin();
+            m_deviceManager.GraphicsDevice.DepthStencilState = DepthStencilState.None;
             foreach (RenderEntry r in uiRenderElements)
             {
                 // Entries with no texture array or a null first texture are skipped.
@@ -1272,17 +1277,15 @@ namespace TentacleUprising
                     m_quadVerts[3].TexCoords.Y = 1.0f;
                     m_quadVB.SetData<VertexPosTex>(m_quadVerts);
 
-                    m_deviceManager.GraphicsDevice.Vertices[0].SetSource(m_quadVB, 0, VertexPosTex.SizeInBytes);
-                    m_deviceManager.GraphicsDevice.VertexDeclaration = m_quadVertDecl;
+                    m_deviceManager.GraphicsDevice.SetVertexBuffer(m_quadVB);
 
-                    m_uiEffect.CommitChanges();
+                    ShareParameters(m_uiEffect);
+                    m_uiTech.Passes[0].Apply();
                     m_deviceManager.GraphicsDevice.DrawPrimitives(PrimitiveType.TriangleStrip, 0, 2);
-                    // Unbound so the next element's SetData on m_quadVB is allowed.
-                    m_deviceManager.GraphicsDevice.Vertices[0].SetSource(null, 0, VertexPosTex.SizeInBytes);
+                    // Unbound before the next element's SetData on m_quadVB.
+                    m_deviceManager.GraphicsDevice.SetVertexBuffer(null);
                 }
             }
-            m_uiTech.Passes[0].End();
-            m_uiEffect.End();
 
             foreach (Handle font in textElements.Keys)
             {
@@ -1290,7 +1293,7 @@ namespace TentacleUprising
                 SpriteFont spriteFont = TentacleUprisingMain.Instance.ResourceManager.GetFont(font);
                 if (spriteFont != null)
                 {
-                    m_spriteBatch.Begin(SpriteBlendMode.AlphaBlend, SpriteSortMode.BackToFront, SaveStateMode.None);
+                    m_spriteBatch.Begin(SpriteSortMode.BackToFront, BlendState.AlphaBlend);
                     foreach (RenderEntry r in textElements[font])
                     {
                         Vector2 strSize = spriteFont.MeasureString(r.UIElementCaption);
@@ -1325,7 +1328,7 @@ namespace TentacleUprising
                     m_spriteBatch.End();
                 }
             }
-            m_deviceManager.GraphicsDevice.RenderState.DepthBufferEnable = true;
+            m_deviceManager.GraphicsDevice.DepthStencilState = DepthStencilState.Default;
         }
 
         /// <summary>

@@ -390,7 +390,7 @@ namespace TentacleUprising
             TentacleUprisingMain.Instance.SoundManager.ListenerBasis = m_basis * Matrix.CreateTranslation(Position);
 
             // Update inversion
-            if (im.GetActionState(m_invertHandle) == InputManager.ActionState.Pressed)
+            if (im.GetActionState(m_invertHandle) == InputManager.ActionState.Tap)
             {
                 m_inverted = !m_inverted;
             }

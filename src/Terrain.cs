@@ -128,15 +128,14 @@ namespace TentacleUprising
                     m_vertices.Add(vert);
                 }
             }
-            // 24 bytes per vertex is the size of a position plus a normal, 6 floats. This must
-            // change if Vertex gains fields.
+            // Vertex.VertexElements lays out a position plus a normal, 24 bytes per vertex.
             m_vertexBuffer = new VertexBuffer(
                 TentacleUprisingMain.Instance.Renderer.GraphicsDeviceManager.GraphicsDevice,
-                24 * m_vertices.Count, BufferUsage.None);
-            // 4 bytes per index to match the thirty-two-bit index size.
+                new VertexDeclaration(Vertex.SizeInBytes, Vertex.VertexElements), m_vertices.Count, BufferUsage.None);
+            // Thirty-two-bit indices.
             m_indexBuffer = new IndexBuffer(
                 TentacleUprisingMain.Instance.Renderer.GraphicsDeviceManager.GraphicsDevice,
-                4 * iNumTriangles * 3, BufferUsage.None, IndexElementSize.ThirtyTwoBits);
+                IndexElementSize.ThirtyTwoBits, iNumTriangles * 3, BufferUsage.None);
             int[] indices = new int[iNumTriangles * 3];
 
             // Create 2 triangles for each group of 4 vertices (3 indices each)
@@ -210,7 +209,7 @@ namespace TentacleUprising
             // m_collisionVertices. With no steep faces the count is zero.
             CollisionVertexBuffer = new VertexBuffer(
                 TentacleUprisingMain.Instance.Renderer.GraphicsDeviceManager.GraphicsDevice,
-                24 * m_collisionTris.Count * 3, BufferUsage.None);
+                new VertexDeclaration(Vertex.SizeInBytes, Vertex.VertexElements), m_collisionTris.Count * 3, BufferUsage.None);
             CollisionVertexBuffer.SetData<Vertex>(m_collisionVertices.ToArray());
 
             // Calculate smooth normals for each vertex

@@ -1,13 +1,8 @@
 using System;
 using System.Collections.Generic;
-using RoxorEngine;
 using Microsoft.Xna.Framework;
 namespace TentacleUprising
 {
-    public enum Align
-    {
-        Left, Right, Center, Relative
-    }
     /// <summary>
     /// Base for on-screen elements: position, size, text, alignment, a blink effect and a child
     /// list whose visibility and enabled state follow the parent.

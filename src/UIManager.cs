@@ -103,11 +103,11 @@ namespace TentacleUprising
                     bool collides = curPos.X >= element.Position.X && curPos.X <= maxPoint.X && curPos.Y >= element.Position.Y && curPos.Y <= maxPoint.Y;
                     // Only one event is raised per frame: left click wins over right click, and
                     // hover fires only when neither was pressed.
-                    if(collides && m_inputManager.GetActionState(m_leftClick) == InputManager.ActionState.Pressed)
+                    if(collides && m_inputManager.GetActionState(m_leftClick) == InputManager.ActionState.Tap)
                     {
                         element.OnClicked(EventArgs.Empty);
                     }
-                    else if (collides && m_inputManager.GetActionState(m_rightClick) == InputManager.ActionState.Pressed)
+                    else if (collides && m_inputManager.GetActionState(m_rightClick) == InputManager.ActionState.Tap)
                     {
                         element.OnRightClicked(EventArgs.Empty);
                     }

@@ -14,8 +14,8 @@ namespace TentacleUprising
         public Vector2 TexCoords;
 
         public static VertexElement[] VertexElements = new VertexElement[] {
-             new VertexElement(0, 0, VertexElementFormat.Vector3, VertexElementMethod.Default, VertexElementUsage.Position, 0),
-             new VertexElement(0, 12, VertexElementFormat.Vector2, VertexElementMethod.Default, VertexElementUsage.TextureCoordinate, 0)
+             new VertexElement(0, VertexElementFormat.Vector3, VertexElementUsage.Position, 0),
+             new VertexElement(12, VertexElementFormat.Vector2, VertexElementUsage.TextureCoordinate, 0)
            };
     }
     
