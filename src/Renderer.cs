@@ -284,7 +284,9 @@ namespace TentacleUprising
                     m_displayModes.Add(mode);
                 }
             }
-            m_deviceManager.PreferMultiSampling = true;
+            // XNA fell back to no multisampling where the display had none; MonoGame's DesktopGL
+            // fails to create the device there instead (software GL under Xvfb), so none is asked.
+            m_deviceManager.PreferMultiSampling = false;
         }
         public bool SetDisplayMode(int width, int height, bool fullscreen, bool reset)
         {
