@@ -540,6 +540,10 @@ namespace TentacleUprising
                 {
                     to.SetValue(from.GetValueVector4());
                 }
+                else if (from.ColumnCount == 3)
+                {
+                    to.SetValue(from.GetValueVector3());
+                }
                 else
                 {
                     to.SetValue(from.GetValueSingle());
