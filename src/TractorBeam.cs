@@ -69,7 +69,7 @@ namespace TentacleUprising
 
         public override void OnCollide(Entity collidedEnt)
         {
-            if (this.Ship != null)
+            if (this.Ship != null && collidedEnt != null)
             {
                 Vector3 vectorBetween = Vector3.Normalize(collidedEnt.Position - this.Ship.Position);
                 // A positive dot product means the target is within 90 degrees of the ship's
