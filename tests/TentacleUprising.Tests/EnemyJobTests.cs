@@ -221,5 +221,234 @@ namespace TentacleUprising.Tests
                 }
             });
         }
+
+        [Fact]
+        public void FighterPatrolsUntilTheShipIsNearOrItLeavesTheBoxThenDivesAndRetreats()
+        {
+            GameThread.Run(game =>
+            {
+                try
+                {
+                    Ship ship = StartGame(game);
+                    Fighter Make(Vector3 offset)
+                    {
+                        Fighter f = (Fighter)game.Executor.CreateEntity("CrabFighter");
+                        f.Position = ship.Position + offset;
+                        f.Update(1);
+                        return f;
+                    }
+
+                    // Far inside the box it patrols straight on, with the ship as its target.
+                    Fighter patrol = Make(new Vector3(0, 0, -200));
+                    Assert.Equal(FighterState.Patrol, patrol.State);
+                    Assert.Same(ship, patrol.Target);
+                    Assert.Equal(Vector3.Forward * patrol.Speed, patrol.Velocity);
+                    patrol.Update(1);
+                    Assert.Equal(FighterState.Patrol, patrol.State);
+
+                    // In aggro range, or out of the box however far, it attacks.
+                    Fighter near = Make(new Vector3(0, 0, -100));
+                    near.Update(1);
+                    Assert.NotEqual(FighterState.Patrol, near.State);
+                    Fighter outside = Make(new Vector3(400, 0, 0));
+                    outside.Update(1);
+                    Assert.NotEqual(FighterState.Patrol, outside.State);
+
+                    // Diving it speeds at the ship, turns to face its way and pulls out at
+                    // SwoopRange; retreating it turns back once AggroRange (unsquared) away.
+                    near.State = FighterState.Swoop;
+                    near.Velocity = Vector3.Zero;
+                    near.Update(1);
+                    Assert.Equal(SwoopingState.Diving, near.SwoopingState);
+                    Assert.True(Vector3.Dot(near.Velocity, ship.Position - near.Position) > 0);
+                    near.Update(1);
+                    Assert.True(Vector3.Dot(near.Direction, ship.Position - near.Position) > 0);
+                    near.Position = ship.Position + new Vector3(0, 0, -near.SwoopRange + 1);
+                    near.Update(1);
+                    Assert.Equal(SwoopingState.Retreat, near.SwoopingState);
+                    near.Position = ship.Position + new Vector3(0, 0, -12);
+                    near.Update(1);
+                    Assert.Equal(SwoopingState.Diving, near.SwoopingState);
+
+                    // Tailgating runs the dive; with no target it patrols again.
+                    near.State = FighterState.Tailgate;
+                    near.Position = ship.Position + new Vector3(0, 0, -5);
+                    near.Update(1);
+                    Assert.Equal(SwoopingState.Retreat, near.SwoopingState);
+                    near.Target = null;
+                    near.State = FighterState.Swoop;
+                    near.Update(1);
+                    Assert.Equal(FighterState.Patrol, near.State);
+                }
+                finally
+                {
+                    Clean(game);
+                }
+            });
+        }
+
+        [Fact]
+        public void SquadsSpawnTheirMembersAroundThemAndEndWithTheLast()
+        {
+            GameThread.Run(game =>
+            {
+                try
+                {
+                    StartGame(game);
+                    Entity squad = game.Executor.CreateEntity("CrabFighterEliteSquad5");
+                    squad.Position = new Vector3(10, 20, 30);
+                    squad.Update(1);
+                    List<CrabFighterElite> members = game.GameState.NewEntities.OfType<CrabFighterElite>().ToList();
+                    Assert.Equal(5, members.Count);
+                    Assert.All(members, m => Assert.InRange((m.Position - squad.Position).Length(), 0, 5 * Math.Sqrt(3)));
+
+                    // Elite fighters fire twice as often with twice the chance.
+                    Assert.Equal(15, members[0].FireRate);
+                    Assert.Equal(30, members[0].FireChance);
+
+                    members.Skip(1).ToList().ForEach(m => m.Active = false);
+                    GameThread.Frames(game, 1);
+                    Assert.Contains(squad, game.GameState.Entities);
+                    members[0].Active = false;
+                    GameThread.Frames(game, 2);
+                    Assert.DoesNotContain(squad, game.GameState.Entities);
+
+                    Assert.Throws<InvalidOperationException>(() => new Squad("CrabFighter", 0));
+                }
+                finally
+                {
+                    Clean(game);
+                }
+            });
+        }
+
+        [Fact]
+        public void EnemiesFadeInTakeLaserDamageSmokeAndExplodeAtZero()
+        {
+            GameThread.Run(game =>
+            {
+                try
+                {
+                    StartGame(game);
+                    Fighter fighter = (Fighter)game.Executor.CreateEntity("CrabFighter");
+                    Assert.Equal(0f, fighter.Render().Alpha);
+                    fighter.Update(5);
+                    Assert.Equal(0.5f, fighter.Render().Alpha);
+                    game.GameState.NewEntities.Clear();
+
+                    // Each live laser hit costs its damage and puffs smoke; spent shots and enemy
+                    // bullets do nothing.
+                    fighter.OnCollide(Shot(game));
+                    Assert.Equal(290, fighter.Health);
+                    Assert.Contains(game.GameState.NewEntities, e => e is ExplosionEmitter);
+                    PlayerBullet spent = Shot(game);
+                    spent.Active = false;
+                    fighter.OnCollide(spent);
+                    fighter.OnCollide(game.Executor.CreateEntity("EnemyBullet"));
+                    Assert.Equal(290, fighter.Health);
+
+                    // Below 40 it trails smoke; at zero it dies, explodes and lets the trail end.
+                    fighter.Health = 30;
+                    game.GameState.NewEntities.Clear();
+                    fighter.Update(1);
+                    SmokeTrail trail = game.GameState.NewEntities.OfType<SmokeTrail>().Single();
+                    fighter.Health = 10;
+                    fighter.OnCollide(Shot(game));
+                    Assert.False(fighter.Active);
+                    Assert.Contains(game.GameState.NewEntities, e => e is ExplosionEmitter x && x.MaxSize == 18);
+                    Assert.Contains("shipexplosion", PlayingCues(game));
+                    Assert.False(trail.Loop);
+                    Assert.True(trail.DeactivateWhenEmpty);
+                }
+                finally
+                {
+                    Clean(game);
+                }
+            });
+        }
+
+        [Fact]
+        public void TurretsAimAtTheShipAndShieldTheFrigateUntilBothFall()
+        {
+            GameThread.Run(game =>
+            {
+                try
+                {
+                    Ship ship = StartGame(game);
+                    LobsterFrigate frigate = (LobsterFrigate)game.Executor.CreateEntity("LobsterFrigate");
+                    frigate.Position = new Vector3(50, 60, -40);
+                    GameThread.Frames(game, 2);
+                    ClawTurret left = frigate.LeftTurret;
+                    Assert.Contains(left, game.GameState.Entities);
+                    Assert.InRange(Vector3.Distance(left.Position, frigate.Position), 4, 6);
+                    left.Update(1);
+                    Assert.True(Vector3.Dot(left.Direction, Vector3.Normalize(ship.Position - left.Position)) > 0.99f);
+
+                    // One turret down: a smoke plume rises from its wing, the frigate still shrugs
+                    // off hits.
+                    left.Health = 10;
+                    left.OnCollide(Shot(game));
+                    Assert.False(left.Active);
+                    GameThread.Frames(game, 2);
+                    Assert.Single(game.GameState.Entities.OfType<Plume>());
+                    Assert.False(frigate.Vulnerable);
+                    frigate.OnCollide(Shot(game));
+                    Assert.Equal(4000, frigate.Health);
+
+                    // Both down: hits count until it dies, then no longer.
+                    frigate.RightTurret.Health = 10;
+                    frigate.RightTurret.OnCollide(Shot(game));
+                    GameThread.Frames(game, 1);
+                    Assert.True(frigate.Vulnerable);
+                    Assert.Equal(2, game.GameState.Entities.OfType<Plume>().Count());
+                    frigate.Health = 10;
+                    frigate.OnCollide(Shot(game));
+                    frigate.OnCollide(Shot(game));
+                    Assert.Equal(0, frigate.Health);
+                }
+                finally
+                {
+                    Clean(game);
+                }
+            });
+        }
+
+        [Fact]
+        public void HudFlashLastsOneFrameAndTheRadarShowsOnlyWhatIsNear()
+        {
+            GameThread.Run(game =>
+            {
+                try
+                {
+                    Ship ship = StartGame(game);
+                    Label red = (Label)Set(game, "GameHud").GetElement("Red");
+                    ship.OnCollide(game.Executor.CreateEntity("EnemyBullet"));
+                    Assert.True(red.Visible);
+                    GameThread.Frames(game, 1);
+                    Assert.False(red.Visible);
+                    // The flash covers the screen.
+                    Assert.Equal(new Vector2(game.Renderer.BackbufferWidth, game.Renderer.BackbufferHeight), red.Size);
+
+                    // 40 fighters near the ship fill the 32 blips; far off they show none. The
+                    // executor is stopped so that the level's squads stay away.
+                    game.Executor.Paused = true;
+                    game.GameState.NewEntities.Clear();
+                    for (int i = 0; i < 40; i++)
+                    {
+                        game.Executor.CreateEntity("CrabFighter").Position = ship.Position + new Vector3(i - 20, 0, -30);
+                    }
+                    GameThread.Frames(game, 2);
+                    Assert.Equal(32, VisibleBlips(game, "Textures/fighter"));
+                    game.GameState.Entities.OfType<CrabFighter>().ToList().ForEach(f => f.Position = ship.Position + new Vector3(0, 0, -300));
+                    game.GameState.Entities.OfType<CrabFighter>().ToList().ForEach(f => f.Velocity = Vector3.Zero);
+                    GameThread.Frames(game, 1);
+                    Assert.Equal(0, VisibleBlips(game, "Textures/fighter"));
+                }
+                finally
+                {
+                    Clean(game);
+                }
+            });
+        }
     }
 }
