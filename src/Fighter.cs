@@ -123,9 +123,7 @@ namespace TentacleUprising
             else // retreating
             {
                 Acceleration -= dir * .05f;
-                // Compared to AggroRange unsquared, so with 120 it dives again at about 11 units,
-                // not 120.
-                if (distSq >= AggroRange)
+                if (distSq >= AggroRange * AggroRange)
                 {
                     SwoopingState = SwoopingState.Diving;
                 }

@@ -257,7 +257,7 @@ namespace TentacleUprising.Tests
                     Assert.NotEqual(FighterState.Patrol, outside.State);
 
                     // Diving it speeds at the ship, turns to face its way and pulls out at
-                    // SwoopRange; retreating it turns back once AggroRange (unsquared) away.
+                    // SwoopRange; retreating it turns back once AggroRange away.
                     near.State = FighterState.Swoop;
                     near.Velocity = Vector3.Zero;
                     near.Update(1);
@@ -269,6 +269,9 @@ namespace TentacleUprising.Tests
                     near.Update(1);
                     Assert.Equal(SwoopingState.Retreat, near.SwoopingState);
                     near.Position = ship.Position + new Vector3(0, 0, -12);
+                    near.Update(1);
+                    Assert.Equal(SwoopingState.Retreat, near.SwoopingState);
+                    near.Position = ship.Position + new Vector3(0, 0, -near.AggroRange - 1);
                     near.Update(1);
                     Assert.Equal(SwoopingState.Diving, near.SwoopingState);
 
