@@ -7,6 +7,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Graphics;
 using Xunit;
+using static TentacleUprising.Tests.GameThread;
 
 namespace TentacleUprising.Tests
 {
@@ -19,11 +20,6 @@ namespace TentacleUprising.Tests
         private static Handle H(string name)
         {
             return Handle.GetHandle(name);
-        }
-
-        private static UISet Set(TentacleUprisingMain game, string name)
-        {
-            return game.ResourceManager.GetUICollection("Content/Config/ui.xml").UISetMap[H(name)];
         }
 
         /// <summary>
@@ -47,17 +43,6 @@ namespace TentacleUprising.Tests
                 GameThread.Frames(game, 1);
             }
             Assert.True(condition());
-        }
-
-        /// <summary>
-        /// Names of the cues playing in the game's sound engine (SoundManager.PlaySound keeps no
-        /// handle).
-        /// </summary>
-        private static List<string> PlayingCues(TentacleUprisingMain game)
-        {
-            object engine = typeof(SoundManager).GetField("m_audioEngine", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game.SoundManager);
-            IEnumerable cues = (IEnumerable)typeof(AudioEngine).GetField("ActiveCues", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(engine);
-            return cues.Cast<Cue>().Where(c => c.IsPlaying).Select(c => c.Name).ToList();
         }
 
         private static int Sum(Color c)
@@ -99,7 +84,7 @@ namespace TentacleUprising.Tests
                     StepUntil(game, () => game.GameState.Entities.Any(e => e is EnemyBullet), 300);
                     Assert.Contains(squad, f => f.State != FighterState.Patrol);
                     EnemyBullet bullet = game.GameState.Entities.OfType<EnemyBullet>().First();
-                    Assert.Contains("enemylaser", PlayingCues(game));
+                    Assert.Contains(Cues(game, "enemylaser"), c => c.IsPlaying);
 
                     // A hit costs energy and flashes the screen red.
                     int health = ship.Health;
@@ -134,7 +119,7 @@ namespace TentacleUprising.Tests
                     StartGame(game);
                     UISet warning = Set(game, "IncomingWarning");
                     StepUntil(game, () => warning.Visible, 400);
-                    Assert.Contains("confirm", PlayingCues(game));
+                    Assert.Contains(Cues(game, "confirm"), c => c.IsPlaying);
                     StepUntil(game, () => !warning.Visible, 10);
 
                     StepUntil(game, () => game.GameState.Entities.Any(e => e is LobsterFrigateBoss), 200);
@@ -165,7 +150,7 @@ namespace TentacleUprising.Tests
                     boss.Health = 10;
                     boss.OnCollide(Shot(game));
                     StepUntil(game, () => game.GameState.Entities.Any(e => e is ExplosionEmitter x && x.MaxSize == 50), 20);
-                    Assert.Contains("shipexplosion", PlayingCues(game));
+                    Assert.Contains(Cues(game, "shipexplosion"), c => c.IsPlaying);
                     Assert.InRange(boss.Render().Alpha, 0f, 0.99f);
                     StepUntil(game, () => !game.GameState.Entities.Contains(boss), 200);
                     GameThread.Frames(game, 2);
@@ -361,7 +346,7 @@ namespace TentacleUprising.Tests
                     fighter.OnCollide(Shot(game));
                     Assert.False(fighter.Active);
                     Assert.Contains(game.GameState.NewEntities, e => e is ExplosionEmitter x && x.MaxSize == 18);
-                    Assert.Contains("shipexplosion", PlayingCues(game));
+                    Assert.Contains(Cues(game, "shipexplosion"), c => c.IsPlaying);
                     Assert.False(trail.Loop);
                     Assert.True(trail.DeactivateWhenEmpty);
                 }

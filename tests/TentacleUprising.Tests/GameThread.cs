@@ -1,7 +1,11 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Threading;
+using Microsoft.Xna.Framework.Audio;
 
 namespace TentacleUprising.Tests
 {
@@ -58,6 +62,25 @@ namespace TentacleUprising.Tests
                 done.Wait();
             }
             error?.Throw();
+        }
+
+        /// <summary>
+        /// A UI set of ui.xml.
+        /// </summary>
+        public static UISet Set(TentacleUprisingMain game, string name)
+        {
+            return game.ResourceManager.GetUICollection("Content/Config/ui.xml").UISetMap[Handle.GetHandle(name)];
+        }
+
+        /// <summary>
+        /// The cues of that name the audio engine has started and still holds, newest last:
+        /// SoundManager keeps no handle of what PlaySound plays, and nothing updates the engine.
+        /// </summary>
+        public static List<Cue> Cues(TentacleUprisingMain game, string name)
+        {
+            object engine = typeof(SoundManager).GetField("m_audioEngine", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game.SoundManager);
+            List<Cue> cues = (List<Cue>)typeof(AudioEngine).GetField("ActiveCues", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(engine);
+            return cues.Where(c => c.Name == name).ToList();
         }
 
         /// <summary>

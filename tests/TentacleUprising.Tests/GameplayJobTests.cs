@@ -5,6 +5,7 @@ using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Xunit;
+using static TentacleUprising.Tests.GameThread;
 
 namespace TentacleUprising.Tests
 {
@@ -24,24 +25,9 @@ namespace TentacleUprising.Tests
             return Handle.GetHandle(name);
         }
 
-        private static UISet UiSet(TentacleUprisingMain game, string name)
-        {
-            return game.ResourceManager.GetUICollection("Content/Config/ui.xml").UISetMap[H(name)];
-        }
-
         private static string Caption(TentacleUprisingMain game, string label)
         {
-            return ((Label)UiSet(game, "GameHud").GetElement(label)).Caption;
-        }
-
-        /// <summary>
-        /// Cues started so far under the given name (the audio engine keeps every started cue).
-        /// </summary>
-        private static int Cues(TentacleUprisingMain game, string name)
-        {
-            object engine = typeof(SoundManager).GetField("m_audioEngine", Hidden).GetValue(game.SoundManager);
-            var cues = (List<Cue>)typeof(AudioEngine).GetField("ActiveCues", Hidden).GetValue(engine);
-            return cues.Count(c => c.Name == name);
+            return ((Label)Set(game, "GameHud").GetElement(label)).Caption;
         }
 
         /// <summary>
@@ -109,15 +95,15 @@ namespace TentacleUprising.Tests
                     Assert.Equal(GamePhase.Gameplay, game.GameState.Phase);
                     Assert.Equal("Main", game.GameState.Level.Name);
                     Assert.True(Music(game).IsPlaying);
-                    Assert.False(UiSet(game, "TitleScreen").Visible);
-                    Assert.False(UiSet(game, "MainMenu").Visible);
+                    Assert.False(Set(game, "TitleScreen").Visible);
+                    Assert.False(Set(game, "MainMenu").Visible);
 
                     // The camera sits in the ship.
                     Assert.Same(ship, ((OverheadCamera)game.Camera).Target);
                     Assert.Same(game.Camera, game.Renderer.CurrentCamera);
                     Assert.InRange(Vector3.Distance(ship.Position, game.Camera.Position), 0, 1e-3f);
 
-                    UISet hud = UiSet(game, "GameHud");
+                    UISet hud = Set(game, "GameHud");
                     Assert.True(hud.Visible);
                     Assert.Equal("Energy: 100", Caption(game, "Energy"));
                     Assert.Equal("Missiles ready", Caption(game, "MissileTimer"));
@@ -206,12 +192,12 @@ namespace TentacleUprising.Tests
                     enemy.Position = ship.Position + ship.Basis.Right * 2 + ship.Direction * 4;
                     Admit(game);
                     int health = enemy.Health;
-                    int lasers = Cues(game, "laser");
+                    int lasers = Cues(game, "laser").Count;
 
                     Input(game, "Fire", InputManager.ActionState.Hold);
                     ship.Update(1f);
                     Assert.Equal(2, game.GameState.NewEntities.OfType<PlayerBullet>().Count());
-                    Assert.Equal(lasers + 1, Cues(game, "laser"));
+                    Assert.Equal(lasers + 1, Cues(game, "laser").Count);
 
                     game.Collision.Update(1f);
                     Assert.Equal(health - 10, enemy.Health);
@@ -221,13 +207,13 @@ namespace TentacleUprising.Tests
                     // At zero health the next hit kills: an explosion and its sound besides the smoke.
                     Admit(game);
                     enemy.Health = 10;
-                    int explosions = Cues(game, "shipexplosion");
+                    int explosions = Cues(game, "shipexplosion").Count;
                     ship.Update(1f);
                     ship.Update(1f);
                     game.Collision.Update(1f);
                     Assert.False(enemy.Active);
                     Assert.Equal(2, game.GameState.NewEntities.OfType<ExplosionEmitter>().Count());
-                    Assert.Equal(explosions + 1, Cues(game, "shipexplosion"));
+                    Assert.Equal(explosions + 1, Cues(game, "shipexplosion").Count);
                 }
                 finally
                 {
@@ -249,13 +235,13 @@ namespace TentacleUprising.Tests
                     enemy.Position = ship.Position + ship.Direction * 10 + ship.Basis.Right * 6;
                     Admit(game);
                     int health = enemy.Health;
-                    int sounds = Cues(game, "missile");
+                    int sounds = Cues(game, "missile").Count;
 
                     Input(game, "FireMissile", InputManager.ActionState.Hold);
                     ship.Update(1f);
                     Assert.Equal(2, game.GameState.NewEntities.OfType<PlayerMissile>().Count());
                     Assert.Equal(2, game.GameState.NewEntities.OfType<SmokeTrail>().Count());
-                    Assert.Equal(sounds + 1, Cues(game, "missile"));
+                    Assert.Equal(sounds + 1, Cues(game, "missile").Count);
                     Assert.Equal("Reloading... 100", Caption(game, "MissileTimer"));
 
                     Input(game);
@@ -330,14 +316,14 @@ namespace TentacleUprising.Tests
                     CrabFighter enemy = (CrabFighter)game.Executor.CreateEntity("CrabFighter");
                     enemy.Position = tower.Position + Vector3.Up * 10;
                     Admit(game);
-                    int sounds = Cues(game, "missile");
+                    int sounds = Cues(game, "missile").Count;
                     for (int i = 0; i < 10 && tower.Target == null; i++)
                     {
                         GameThread.Frames(game, 1);
                     }
                     Assert.Same(enemy, tower.Target);
                     GameThread.Frames(game, 2);
-                    Assert.True(Cues(game, "missile") > sounds);
+                    Assert.True(Cues(game, "missile").Count > sounds);
                 }
                 finally
                 {
@@ -461,11 +447,11 @@ namespace TentacleUprising.Tests
                     // Meeting a landmass reverses throttle and strafe, with the hit sound.
                     Landmass ground = (Landmass)game.Executor.CreateEntity("Landmass");
                     ground.Position = ship.Position;
-                    int hits = Cues(game, "laserhit");
+                    int hits = Cues(game, "laserhit").Count;
                     game.Collision.Update(1f);
                     Assert.Equal(-0.4f, ship.Throttle);
                     Assert.Equal(-0.4f, ship.Strafe);
-                    Assert.Equal(hits + 1, Cues(game, "laserhit"));
+                    Assert.Equal(hits + 1, Cues(game, "laserhit").Count);
                 }
                 finally
                 {

@@ -7,6 +7,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
+using static TentacleUprising.Tests.GameThread;
 
 namespace TentacleUprising.Tests
 {
@@ -20,11 +21,6 @@ namespace TentacleUprising.Tests
         {
             "SplashScreen", "TitleScreen", "MainMenu", "OptionsMenu", "PauseMenu", "GameHud", "GameOverMenu"
         };
-
-        private static UISet Set(TentacleUprisingMain game, string name)
-        {
-            return game.ResourceManager.GetUICollection("Content/Config/ui.xml").UISetMap[Handle.GetHandle(name)];
-        }
 
         private static string[] VisibleSets(TentacleUprisingMain game)
         {
@@ -57,16 +53,6 @@ namespace TentacleUprising.Tests
             GameThread.Frames(game, 1);
             keys.Remove(key);
             GameThread.Frames(game, 1);
-        }
-
-        /// <summary>
-        /// The cues the audio engine has played and not stopped, newest last.
-        /// </summary>
-        private static List<Cue> Cues(TentacleUprisingMain game, string name)
-        {
-            object engine = typeof(SoundManager).GetField("m_audioEngine", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game.SoundManager);
-            IEnumerable cues = (IEnumerable)typeof(AudioEngine).GetField("ActiveCues", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(engine);
-            return cues.Cast<Cue>().Where(c => c.Name == name).ToList();
         }
 
         private static void ToTitle(TentacleUprisingMain game)
