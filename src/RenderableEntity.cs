@@ -46,16 +46,14 @@ namespace TentacleUprising
                     boundSphereAvgCenter += cs.Center;
                     numBoundCenters++;
 
-                    // These compare against the box as it was before the loop, not the running max
-                    // and min. So each axis ends up with whichever sphere came last past the
-                    // starting box, not always the largest extent.
-                    if (cs.Center.X + cs.Radius > m_boundBox.Max.X) max.X = cs.Center.X + cs.Radius;
-                    if (cs.Center.Y + cs.Radius > m_boundBox.Max.Y) max.Y = cs.Center.Y + cs.Radius;
-                    if (cs.Center.Z + cs.Radius > m_boundBox.Max.Z) max.Z = cs.Center.Z + cs.Radius;
+                    // Each axis keeps the largest extent of all the spheres so far.
+                    if (cs.Center.X + cs.Radius > max.X) max.X = cs.Center.X + cs.Radius;
+                    if (cs.Center.Y + cs.Radius > max.Y) max.Y = cs.Center.Y + cs.Radius;
+                    if (cs.Center.Z + cs.Radius > max.Z) max.Z = cs.Center.Z + cs.Radius;
 
-                    if (cs.Center.X - cs.Radius < m_boundBox.Min.X) min.X = cs.Center.X - cs.Radius;
-                    if (cs.Center.Y - cs.Radius < m_boundBox.Min.Y) min.Y = cs.Center.Y - cs.Radius;
-                    if (cs.Center.Z - cs.Radius < m_boundBox.Min.Z) min.Z = cs.Center.Z - cs.Radius;
+                    if (cs.Center.X - cs.Radius < min.X) min.X = cs.Center.X - cs.Radius;
+                    if (cs.Center.Y - cs.Radius < min.Y) min.Y = cs.Center.Y - cs.Radius;
+                    if (cs.Center.Z - cs.Radius < min.Z) min.Z = cs.Center.Z - cs.Radius;
                 }
             }
             // The box always includes the origin, because max and min start at zero.

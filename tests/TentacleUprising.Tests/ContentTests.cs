@@ -208,6 +208,9 @@ namespace TentacleUprising.Tests
                     Assert.InRange(Vector3.Distance(new Vector3(5, 0.2f, 0), boss.RightTurretPosition), 0, 1e-4f);
                     // The entity's sphere encloses the box around the marker's sphere.
                     Assert.Equal(1.5f * (float)Math.Sqrt(3), boss.BoundingSphere.Radius, 3);
+                    // Built from two models, the box keeps the larger sphere's extent on each axis.
+                    RenderableEntity pair = new RenderableEntity(new[] { frigateModel, game.ResourceManager.GetModel("Models/block") }, new Texture[0], new string[0]);
+                    Assert.Equal(1.5f * (float)Math.Sqrt(3), pair.BoundingSphere.Radius, 3);
 
                     Landmass landmass = (Landmass)game.Executor.CreateEntity("Landmass");
                     Assert.Equal(Vector3.Zero, landmass.TowerPosition);
