@@ -89,10 +89,10 @@ namespace TentacleUprising
         protected bool TestSpherePlane(CollisionSphere sphere, Plane plane, Vector3 velocity)
         {
           // Find distance of sphere center to plane
-          float distInit = Vector3.Dot(sphere.Center, plane.Normal) - plane.D;
+          float distInit = Vector3.Dot(sphere.Center, plane.Normal) + plane.D;
 
           // Find distance of moved sphere center to plane, given velocity
-          float distFinal = Vector3.Dot((sphere.Center + velocity), plane.Normal) - plane.D;
+          float distFinal = Vector3.Dot((sphere.Center + velocity), plane.Normal) + plane.D;
            
           // If the sign changes, there IS a collision
           return ((distInit * distFinal) < 0f) || (Math.Abs(distInit) <= sphere.Radius || Math.Abs(distFinal) <= sphere.Radius);
@@ -125,7 +125,7 @@ namespace TentacleUprising
                 return cr;
             }
 
-            float radius = distInit < 0f ? sphere.Radius : -sphere.Radius;
+            float radius = distInit < 0f ? -sphere.Radius : sphere.Radius;
 
             cr.Time = (radius - distInit) / vDotN;
 
@@ -181,8 +181,11 @@ namespace TentacleUprising
                 }
             }
 
-            // next do ray/sphere collision
-            CollisionResult rayResult = IntersectSphereRay(sphere, new Ray(triPoint, -velocity));
+            // next do ray/sphere collision along the unit direction, then turn the distance into a
+            // fraction of velocity
+            float velocityLength = velocity.Length();
+            CollisionResult rayResult = IntersectSphereRay(sphere, new Ray(triPoint, -velocity / velocityLength));
+            rayResult.Time /= velocityLength;
             if (rayResult.Time < 0f || rayResult.Time > 1f)
             {
                 return cr;
@@ -213,7 +216,7 @@ namespace TentacleUprising
                 return cr;
             }
 
-            cr.Time = (-(Vector3.Dot(-plane.Normal, ray.Position) + plane.D) / denom);
+            cr.Time = (-(Vector3.Dot(-plane.Normal, ray.Position) - plane.D) / denom);
             if (cr.Time < 0f)
             {
                 return cr;
@@ -248,15 +251,15 @@ namespace TentacleUprising
                 // sphere0's radius lets sphere0 be treated as a point.
                 sphere1.Radius += sphere0.Radius;
                 // The direction is normalised, so the returned time is a distance. It is compared
-                // with vecLen, and then multiplies each raw velocity.
+                // with vecLen, and divided by it to give the fraction of each raw velocity.
                 sphereRayRes = IntersectSphereRay(sphere1, new Ray(sphere0.Center, relativeVelocity / vecLen));
 
                 // We've got a collision, the return time is actually the same for both spheres, but positions are different
                 if (sphereRayRes.Time >= 0f && sphereRayRes.Time < vecLen)
                 {
-                    cr[0].Time = cr[1].Time = sphereRayRes.Time;
-                    cr[0].Position = sphere0.Center + sphereRayRes.Time * velocity0;
-                    cr[1].Position = sphere1.Center + sphereRayRes.Time * velocity1;
+                    cr[0].Time = cr[1].Time = sphereRayRes.Time / vecLen;
+                    cr[0].Position = sphere0.Center + cr[0].Time * velocity0;
+                    cr[1].Position = sphere1.Center + cr[1].Time * velocity1;
                 }
             }
             else if (Vector3.DistanceSquared(sphere0.Center, sphere1.Center) <= (sphere0.Radius + sphere1.Radius) * (sphere0.Radius + sphere1.Radius))
@@ -345,9 +348,9 @@ namespace TentacleUprising
                 throw new InvalidOperationException("No collision geometry set on map.");
             }
 
-            // The root is centred at Width/2 with half-width Width/4, so it spans Width/4 to
-            // 3*Width/4. For Width 256 that is 64 to 192 on each axis.
-            m_quadTree = QuadTree.PreAllocate(new Vector2(this.Terrain.Width / 2, this.Terrain.Width / 2), this.Terrain.Width / 4, 
+            // The root is centred at Width/2 with half-width Width/2, so it spans 0 to Width. For
+            // Width 256 that is 0 to 256 on each axis.
+            m_quadTree = QuadTree.PreAllocate(new Vector2(this.Terrain.Width / 2, this.Terrain.Width / 2), this.Terrain.Width / 2, 
                 QuadTreeDepth);
 
             // add triangles to quad tree
@@ -491,11 +494,11 @@ namespace TentacleUprising
                                     // moved and the other one pushes.
                                     if (e2.MoveOthersOnCollision && e.MoveOnCollision)
                                     {
-                                        e.Position = collisionResult[0].Position;
+                                        e.Position = collisionResult[0].Position - e.BoundingSphere.Center;
                                     }
                                     if(e.MoveOthersOnCollision && e2.MoveOnCollision)
                                     {
-                                        e2.Position = collisionResult[1].Position;
+                                        e2.Position = collisionResult[1].Position - e2.BoundingSphere.Center;
                                     }
 
                                     // call entity collision events

@@ -101,6 +101,15 @@ namespace TentacleUprising.Tests
                     Assert.Equal(3, VisibleBlips(game, "Textures/fighter"));
                     Assert.Equal(1, VisibleBlips(game, "Textures/remains"));
                     StepUntil(game, () => VisibleBlips(game, "Textures/red") > 0, 100);
+
+                    // Two fighters flying at each other stop where their spheres touch.
+                    float reach = 2 * squad[1].BoundingSphere.Radius;
+                    squad[1].Position = new Vector3(250, 80, 250);
+                    squad[1].Velocity = new Vector3(2, 0, 0);
+                    squad[2].Position = new Vector3(251 + reach, 80, 250);
+                    squad[2].Velocity = new Vector3(-2, 0, 0);
+                    game.Collision.Update(1f);
+                    Assert.Equal(reach, Vector3.Distance(squad[1].Position, squad[2].Position), 3);
                 }
                 finally
                 {
