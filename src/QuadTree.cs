@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 
@@ -91,8 +92,8 @@ namespace TentacleUprising
         }
 
         /// <summary>
-        /// Follows only the one child that holds the sphere's center, collecting triangles along
-        /// that path. Triangles in neighbouring cells the sphere overlaps are not returned.
+        /// Follows every child whose square the sphere overlaps, collecting triangles along those
+        /// paths.
         /// </summary>
         public void GetTriangles(CollisionSphere boundSphere, ref List<Triangle> collisionTris)
         {
@@ -100,21 +101,14 @@ namespace TentacleUprising
 
             if (ChildTree != null)
             {
-                // find which child tree to search
-                int childIndex = 0;
-                if (boundSphere.Center.X > Position.X)
+                // search each allocated child tree whose square the sphere overlaps
+                foreach (QuadTree child in ChildTree)
                 {
-                    childIndex += 1;
-                }
-                if (boundSphere.Center.Y > Position.Y)
-                {
-                    childIndex += 2;
-                }
-
-                // check if the child node is allocated
-                if (ChildTree[childIndex] != null)
-                {
-                    ChildTree[childIndex].GetTriangles(boundSphere, ref collisionTris);
+                    if (child != null && Math.Abs(boundSphere.Center.X - child.Position.X) <= child.HalfWidth + boundSphere.Radius
+                        && Math.Abs(boundSphere.Center.Y - child.Position.Y) <= child.HalfWidth + boundSphere.Radius)
+                    {
+                        child.GetTriangles(boundSphere, ref collisionTris);
+                    }
                 }
             }
         }
