@@ -183,17 +183,16 @@ namespace TentacleUprising
                     m_triangles.Add(t1);
                     m_triangles.Add(t2);
 
-                    // Only triangles facing away from Z by enough, with |normal·Z| under 0.7
-                    // (about 45 degrees), become collision faces. The test is against Z, not the
-                    // up axis Y.
-                    if (Math.Abs(Vector3.Dot(t1.FaceNormal, Vector3.UnitZ)) < 0.7f)
+                    // Only triangles facing away from the up axis Y by enough, with |normal·Y| under
+                    // 0.7 (about 45 degrees), become collision faces.
+                    if (Math.Abs(Vector3.Dot(t1.FaceNormal, Vector3.UnitY)) < 0.7f)
                     {
                         m_collisionTris.Add(t1);
                         m_collisionVertices.Add(t1.V0);
                         m_collisionVertices.Add(t1.V1);
                         m_collisionVertices.Add(t1.V2);
                     }
-                    if (Math.Abs(Vector3.Dot(t2.FaceNormal, Vector3.UnitZ)) < 0.7f)
+                    if (Math.Abs(Vector3.Dot(t2.FaceNormal, Vector3.UnitY)) < 0.7f)
                     {
                         m_collisionTris.Add(t2);
                         m_collisionVertices.Add(t2.V0);
@@ -206,11 +205,14 @@ namespace TentacleUprising
             }
 
             // Sized for every collision triangle, with three unshared vertices each, to match
-            // m_collisionVertices. With no steep faces the count is zero.
+            // m_collisionVertices. With no steep faces the count is zero and nothing is uploaded.
             CollisionVertexBuffer = new VertexBuffer(
                 TentacleUprisingMain.Instance.Renderer.GraphicsDeviceManager.GraphicsDevice,
                 new VertexDeclaration(Vertex.SizeInBytes, Vertex.VertexElements), m_collisionTris.Count * 3, BufferUsage.None);
-            CollisionVertexBuffer.SetData<Vertex>(m_collisionVertices.ToArray());
+            if (m_collisionVertices.Count > 0)
+            {
+                CollisionVertexBuffer.SetData<Vertex>(m_collisionVertices.ToArray());
+            }
 
             // Calculate smooth normals for each vertex
             for (int i = 0; i < this.Height - 1; i++)
@@ -238,10 +240,10 @@ namespace TentacleUprising
                         vNormal += m_triangles[iTriIndex - (this.Width - 1) * 2 + 1].FaceNormal;
                         iNumNormals += 2;
                     }
-                    if (i + 2 < this.Height) // Make sure we're not at the bottom edge of grid
+                    if (i - 1 >= 0 && j - 1 >= 0) // Make sure we're not at the top left corner of grid
                     {
-                        vNormal += m_triangles[iTriIndex + (this.Width - 1) * 2].FaceNormal;
-                        vNormal += m_triangles[iTriIndex + (this.Width - 1) * 2 + 1].FaceNormal;
+                        vNormal += m_triangles[iTriIndex - (this.Width - 1) * 2 - 2].FaceNormal;
+                        vNormal += m_triangles[iTriIndex - (this.Width - 1) * 2 - 1].FaceNormal;
                         iNumNormals += 2;
                     }
                     vNormal += m_triangles[iTriIndex].FaceNormal;
