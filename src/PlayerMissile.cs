@@ -42,13 +42,13 @@ namespace TentacleUprising
             switch (m_state)
             {
                 case MissileState.FindingTarget:
-                    // Chooses the enemy with the smallest squared distance; with no enemies the
+                    // Chooses the living enemy with the smallest squared distance; with none the
                     // missile stays in this state and searches again next frame.
                     Enemy target = null; float lastLength = float.MaxValue;
                     foreach (Enemy enemy in m_enemies)
                     {
                         float length = Vector3.DistanceSquared(Position, enemy.Position);
-                        if (length < lastLength)
+                        if (enemy.Active && length < lastLength)
                         {
                             target = enemy;
                             lastLength = length;

@@ -233,12 +233,16 @@ namespace TentacleUprising.Tests
                     CrabFighter enemy = (CrabFighter)game.Executor.CreateEntity("CrabFighter");
                     // Off to the side: a missile flying straight on would miss it.
                     enemy.Position = ship.Position + ship.Direction * 10 + ship.Basis.Right * 6;
+                    // A nearer one, killed after the missiles leave and before they pick a target.
+                    CrabFighter dead = (CrabFighter)game.Executor.CreateEntity("CrabFighter");
+                    dead.Position = ship.Position + ship.Direction * 5;
                     Admit(game);
                     int health = enemy.Health;
                     int sounds = Cues(game, "missile").Count;
 
                     Input(game, "FireMissile", InputManager.ActionState.Hold);
                     ship.Update(1f);
+                    dead.Active = false;
                     Assert.Equal(2, game.GameState.NewEntities.OfType<PlayerMissile>().Count());
                     Assert.Equal(2, game.GameState.NewEntities.OfType<SmokeTrail>().Count());
                     Assert.Equal(sounds + 1, Cues(game, "missile").Count);
