@@ -123,6 +123,8 @@ namespace TentacleUprising
                     if (this.m_casting)
                         this.m_castTimer = Math.Min(this.m_castRate, this.m_castTimer + elapsedTime);
                 }
+                // Casting lasts one step; the next collision with a target renews it.
+                this.m_casting = false;
             }
 
             if (this.Ship != null)

@@ -496,10 +496,14 @@ namespace TentacleUprising.Tests
                     ship.Update(1f);
                     Assert.Equal(4, spawned.OfType<PlayerMissile>().Count());
 
-                    // The beam ignores remains behind the ship.
+                    // The beam ignores remains behind the ship: a cast begun ahead does not go on meanwhile.
                     LaserTowerRemains remains = (LaserTowerRemains)game.Executor.CreateEntity("LaserTowerRemains");
+                    remains.Position = ship.Position + ship.Direction * 4;
+                    HoldBeam(game, ship, 2);
                     remains.Position = ship.Position - ship.Direction * 3;
                     HoldBeam(game, ship, (int)ship.TractorBeam.CastRate + 1);
+                    remains.Position = ship.Position + ship.Direction * 4;
+                    HoldBeam(game, ship, 1);
                     Assert.True(remains.Active);
 
                     // Ahead, letting go before the cast is done starts it over.
