@@ -204,10 +204,12 @@ namespace TentacleUprising {
         //recalculates the up/right vectors relative to the look angle
         protected void RecalcUpRightVecs() {
             // Right is built from the basis up, not the current up, so the camera never rolls; a
-            // direction parallel to the basis up gives a zero right vector.
-            m_vRight = Vector3.Cross(m_vDirection, m_Basis.Up);
-            // Neither vector is normalized, so after a pitch their lengths drift away from 1 and
-            // scale Move.
+            // direction parallel to the basis up gives no right vector and keeps the last one.
+            Vector3 vRight = Vector3.Cross(m_vDirection, m_Basis.Up);
+            if (vRight != Vector3.Zero)
+                m_vRight = Vector3.Normalize(vRight);
+            // Right is unit length and perpendicular to the unit direction, so up is unit length
+            // too and a pitch leaves Move and Turn at their speeds.
             m_vUp = Vector3.Cross(m_vRight, m_vDirection);
         }
         #endregion
