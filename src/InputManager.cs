@@ -515,9 +515,9 @@ namespace TentacleUprising
             else if (button == MouseButton.Button2)
                 state = mouse.XButton2;
             else if (button == MouseButton.MouseUp)
-                state = (pointerDelta.Y < 0) ? ButtonState.Pressed : ButtonState.Released;
-            else if (button == MouseButton.MouseDown)
                 state = (pointerDelta.Y > 0) ? ButtonState.Pressed : ButtonState.Released;
+            else if (button == MouseButton.MouseDown)
+                state = (pointerDelta.Y < 0) ? ButtonState.Pressed : ButtonState.Released;
             else if (button == MouseButton.MouseLeft)
                 state = (pointerDelta.X < 0) ? ButtonState.Pressed : ButtonState.Released;
             else if (button == MouseButton.MouseRight)
