@@ -319,8 +319,8 @@ namespace TentacleUprising
             {
                 m_actionGamePadMap[i].Remove(action);
             }
-            // The stale entry in m_actionStates is not removed, so GetActionState keeps returning
-            // the last computed state after unbinding.
+            // The action's last state goes too, so GetActionState reports None once it is unbound.
+            m_actionStates.Remove(action);
             m_boundActions.Remove(action);
         }
 
