@@ -319,8 +319,8 @@ namespace TentacleUprising
             {
                 m_actionGamePadMap[i].Remove(action);
             }
-            // The stale entry in m_actionStates is not removed, so GetActionState keeps returning
-            // the last computed state after unbinding.
+            // The action's last state goes too, so GetActionState reports None once it is unbound.
+            m_actionStates.Remove(action);
             m_boundActions.Remove(action);
         }
 
@@ -515,9 +515,9 @@ namespace TentacleUprising
             else if (button == MouseButton.Button2)
                 state = mouse.XButton2;
             else if (button == MouseButton.MouseUp)
-                state = (pointerDelta.Y < 0) ? ButtonState.Pressed : ButtonState.Released;
-            else if (button == MouseButton.MouseDown)
                 state = (pointerDelta.Y > 0) ? ButtonState.Pressed : ButtonState.Released;
+            else if (button == MouseButton.MouseDown)
+                state = (pointerDelta.Y < 0) ? ButtonState.Pressed : ButtonState.Released;
             else if (button == MouseButton.MouseLeft)
                 state = (pointerDelta.X < 0) ? ButtonState.Pressed : ButtonState.Released;
             else if (button == MouseButton.MouseRight)
