@@ -287,6 +287,10 @@ namespace TentacleUprising
             // XNA fell back to no multisampling where the display had none; MonoGame's DesktopGL
             // fails to create the device there instead (software GL under Xvfb), so none is asked.
             m_deviceManager.PreferMultiSampling = false;
+            // MonoGame clears the back buffer each time it is set again after a render target
+            // unless its contents are preserved; RenderGlow adds to what the edge pass drew there.
+            m_deviceManager.PreparingDeviceSettings += (sender, e) =>
+                e.GraphicsDeviceInformation.PresentationParameters.RenderTargetUsage = RenderTargetUsage.PreserveContents;
         }
         public bool SetDisplayMode(int width, int height, bool fullscreen, bool reset)
         {
@@ -1201,7 +1205,14 @@ namespace TentacleUprising
                 // Now send the blurred texture into the main scene (additive blending on the
                 // destination gives the glow effect)
                 m_deviceManager.GraphicsDevice.SetRenderTarget(null);
-                m_deviceManager.GraphicsDevice.Clear(Color.Black);
+                // At High the edge pass has drawn the scene on the back buffer; otherwise it is
+                // only in m_SceneRT, and is copied there first.
+                if (Options.ToonDetail != DetailLevel.High)
+                {
+                    m_spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.Opaque);
+                    m_spriteBatch.Draw(m_SceneRT, Vector2.Zero, Color.White);
+                    m_spriteBatch.End();
+                }
                 // A destination factor of One adds the glow to what is already in the target.
                 m_deviceManager.GraphicsDevice.BlendState = BlendState.Additive;
 

@@ -198,6 +198,13 @@ namespace TentacleUprising.Tests
                     pixels = scene.Render();
                     AssertColor(Color.White, scene.At(pixels, scene.Pixel(new Vector3(58, 37, 131))));
                     AssertColor(Red, scene.At(pixels, new Point(64 + 16, 51 + 16)));
+
+                    // At High the glow adds to the edge pass's output: the outline stays darker
+                    // than the block, and the particle drawn after it stays red.
+                    game.Renderer.Options.ToonDetail = DetailLevel.High;
+                    pixels = scene.Render();
+                    Assert.Contains(Enumerable.Range(-3, 7).Select(d => scene.At(pixels, new Point(left.X + d, left.Y))), c => c.G < 128);
+                    Assert.Equal(255, scene.At(pixels, scene.Pixel(scene.Bullet.Position)).R);
                 }
                 finally
                 {
