@@ -531,7 +531,7 @@ namespace TentacleUprising
             foreach (var element in Renderer.DisplayModes)
             {
                 // Use decent aspect ratios
-                if (element.Width / (float)element.Height > 1.7677778f)
+                if (element.Width / (float)element.Height > 1.7777778f)
                     continue;
 
                 // Only use resolutions at or greater than 800x600

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 using static TentacleUprising.Tests.GameThread;
@@ -156,8 +157,13 @@ namespace TentacleUprising.Tests
             {
                 Renderer renderer = game.Renderer;
                 RendererOptions saved = renderer.Options;
+                int modes = renderer.DisplayModes.Count;
                 try
                 {
+                    // Widescreen 16:9 modes are choices too (Xvfb lists its screen size only).
+                    ConstructorInfo make = typeof(DisplayMode).GetConstructors(BindingFlags.NonPublic | BindingFlags.Instance).Single();
+                    renderer.DisplayModes.Add((DisplayMode)make.Invoke(new object[] { 1280, 720, SurfaceFormat.Color }));
+                    renderer.DisplayModes.Add((DisplayMode)make.Invoke(new object[] { 1920, 1080, SurfaceFormat.Color }));
                     renderer.Options.ToonDetail = DetailLevel.Medium;
                     ToTitle(game);
                     Click(game, "MainMenu", "Options");
@@ -195,6 +201,7 @@ namespace TentacleUprising.Tests
                 }
                 finally
                 {
+                    renderer.DisplayModes.RemoveRange(modes, renderer.DisplayModes.Count - modes);
                     renderer.Options = saved;
                     renderer.SetDisplayMode(saved.DisplayMode.Width, saved.DisplayMode.Height, saved.Fullscreen, true);
                     Clean(game);
