@@ -63,13 +63,13 @@ namespace TentacleUprising
             m_repairHud = (Label)m_gameHud.GetElement("Repair");
             m_missleHud = (Label)m_gameHud.GetElement("MissileTimer");
             m_red = (Label)m_gameHud.GetElement("Red");
-            m_red.Visible = false;
             // The UI config must define all of these; failing early beats null references on every
             // frame.
             if (radarBG == null || m_energyHud == null || m_repairHud == null || m_missleHud == null || m_red == null)
             {
                 throw new InvalidOperationException("Unable to load radar UI");
             }
+            m_red.Visible = false;
             Label landmassBlip = (Label)radarBG.GetChild("LandmassBlip");
             Label enemyBlip = (Label)radarBG.GetChild("EnemyBlip");
             Label bulletBlip = (Label)radarBG.GetChild("BulletBlip");
