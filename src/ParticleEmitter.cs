@@ -70,8 +70,15 @@ namespace TentacleUprising
             Particle p = new Particle(m_RenderEntry.Models, m_RenderEntry.Textures, m_RenderEntry.Effects);
             p.Position = Position;
             // Random direction scaled by 1/8 to 1/32, so speed is 0.125 down to about 0.031 per
-            // update. Next(-10, 10) can yield all zeros, which Normalize turns into NaN.
-            p.Velocity = (Vector3.Normalize(new Vector3(m_rand.Next(-10, 10), m_rand.Next(-10, 10), m_rand.Next(-10, 10))) / ((float)m_rand.Next(1,5) * 8f));
+            // update. Next(-10, 10) can yield all zeros, which Normalize would turn into NaN, so
+            // those are drawn again.
+            Vector3 direction;
+            do
+            {
+                direction = new Vector3(m_rand.Next(-10, 10), m_rand.Next(-10, 10), m_rand.Next(-10, 10));
+            }
+            while (direction == Vector3.Zero);
+            p.Velocity = (Vector3.Normalize(direction) / ((float)m_rand.Next(1,5) * 8f));
 
             // Each particle is registered with the renderer and queued as a new game entity, so it
             // updates and draws on its own.
