@@ -51,12 +51,16 @@ namespace TentacleUprising
             get { return m_nextBtn; }
             set
             {
+                // The old button is unsubscribed first, so it no longer advances and setting the
+                // same button again leaves one handler.
+                if (m_nextBtn != null)
+                {
+                    m_nextBtn.Click -= new UIElement.ClickEventHandler(this.NextButtonClicked);
+                }
                 m_nextBtn = value;
 
                 if (m_nextBtn != null)
                 {
-                    // Each assignment subscribes again and never unsubscribes the old button, so
-                    // setting the same button twice makes one click advance two choices.
                     m_nextBtn.Click += new UIElement.ClickEventHandler(this.NextButtonClicked);
                 }
             }
@@ -67,6 +71,10 @@ namespace TentacleUprising
             get { return m_prevBtn; }
             set
             {
+                if (m_prevBtn != null)
+                {
+                    m_prevBtn.Click -= new UIElement.ClickEventHandler(this.PrevButtonClicked);
+                }
                 m_prevBtn = value;
 
                 if (m_prevBtn != null)
