@@ -229,10 +229,8 @@ namespace TentacleUprising
             // does not run this static constructor again, since the static constructor has already
             // started.
             XmlSerializer x = new XmlSerializer(typeof(Defaults));
-            // If Deserialize throws, this reader is never closed.
-            TextReader reader = new StreamReader(DEFAULTS_FILE);
-            m_instance = (Defaults)x.Deserialize(reader);
-            reader.Close();
+            using (TextReader reader = new StreamReader(DEFAULTS_FILE))
+                m_instance = (Defaults)x.Deserialize(reader);
         }
 
         [XmlIgnore]

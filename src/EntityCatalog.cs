@@ -71,10 +71,8 @@ namespace TentacleUprising
             // XmlSerializer needs the public parameterless constructor and the public setters on
             // these classes.
             XmlSerializer deserializer = new XmlSerializer(typeof(EntityCatalog));
-            TextReader reader = new StreamReader(ENTITY_CATALOG_FILE);
-            m_instance = (EntityCatalog)deserializer.Deserialize(reader);
-            // If Deserialize throws, Close is skipped and the file stays open.
-            reader.Close();
+            using (TextReader reader = new StreamReader(ENTITY_CATALOG_FILE))
+                m_instance = (EntityCatalog)deserializer.Deserialize(reader);
 
             // If the file has no Entity elements, EntityList may be null and this loop then
             // throws.

@@ -175,9 +175,8 @@ namespace TentacleUprising
                 XmlSerializer deserializer = new XmlSerializer(typeof(Level));
                 // The Handle's name is used as the file path, so a level is loaded from wherever
                 // its name points.
-                TextReader reader = new StreamReader(handle.Name);
-                level = (Level)deserializer.Deserialize(reader);
-                reader.Close();
+                using (TextReader reader = new StreamReader(handle.Name))
+                    level = (Level)deserializer.Deserialize(reader);
 
                 // An empty file name skips that step. Terrain still comes through the content
                 // pipeline.
@@ -255,9 +254,8 @@ namespace TentacleUprising
             catch (KeyNotFoundException)
             {
                 XmlSerializer deserializer = new XmlSerializer(typeof(UICollection));
-                TextReader reader = new StreamReader(handle.Name);
-                collection = (UICollection)deserializer.Deserialize(reader);
-                reader.Close();
+                using (TextReader reader = new StreamReader(handle.Name))
+                    collection = (UICollection)deserializer.Deserialize(reader);
 
                 // Descriptions that produce no element are dropped. Every set starts hidden and is
                 // indexed by the Handle of its name.
