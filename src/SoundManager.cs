@@ -80,9 +80,10 @@ namespace TentacleUprising {
         /// <exception cref="ArgumentException">Thrown when sound is not found in soundBank.</exception>
         public void PlaySound(string sound) {
             // GetCue is called only to test that the name exists; the cue it returns is not
-            // played, and PlayCue below fetches its own.
-            if (sound == null || m_soundBank.GetCue(sound) == null)
-                throw new ArgumentException("Sound does not exist: " + sound);
+            // played but disposed, and PlayCue below fetches its own.
+            using (Cue check = sound == null ? null : m_soundBank.GetCue(sound))
+                if (check == null)
+                    throw new ArgumentException("Sound does not exist: " + sound);
 
             m_soundBank.PlayCue(sound);
         }
@@ -94,8 +95,9 @@ namespace TentacleUprising {
         /// <param name="emitterBasis">The position/orientation of the sound to play.</param>
         /// <exception cref="ArgumentException">Thrown when sound is not found in soundBank.</exception>
         public void PlaySound(string sound, Matrix emitterBasis) {
-            if (sound == null || m_soundBank.GetCue(sound) == null)
-                throw new ArgumentException("Sound does not exist: " + sound);
+            using (Cue check = sound == null ? null : m_soundBank.GetCue(sound))
+                if (check == null)
+                    throw new ArgumentException("Sound does not exist: " + sound);
 
             // One shared emitter is reused for every positioned sound, so each call overwrites the
             // previous call's position before PlayCue applies 3D settings.
