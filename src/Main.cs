@@ -189,7 +189,7 @@ namespace TentacleUprising
         {
             // A 16 ms frame gives 0.016 seconds; this is the budget the fixed-step loop below
             // spends.
-            float deltaTime = gameTime.ElapsedGameTime.Milliseconds / 1000.0f;
+            float deltaTime = (float)gameTime.ElapsedGameTime.TotalMilliseconds / 1000.0f;
             float simStep = Defaults.Instance.SimStep;
 
             // Do incremental fixed updates of the physics world until we are caught up with game time.
@@ -293,7 +293,7 @@ namespace TentacleUprising
         /// <param name="gameTime"></param>
         protected override void Draw(GameTime gameTime)
         {
-            float deltaTime = gameTime.ElapsedGameTime.Milliseconds / 1000.0f;
+            float deltaTime = (float)gameTime.ElapsedGameTime.TotalMilliseconds / 1000.0f;
             try
             {
                 // Currently the renderer runs one simulation step per frame that needs to be rendered.
