@@ -325,7 +325,14 @@ namespace TentacleUprising
                 MainCamera.Aspect = newMode.AspectRatio;
                 CurrentCamera.Aspect = newMode.AspectRatio;
                 // The render targets and vertex buffers were sized for the old back buffer, so
-                // they are all recreated at the new size after ApplyChanges.
+                // they are all disposed and recreated at the new size after ApplyChanges.
+                m_spriteBatch?.Dispose();
+                m_ScratchRenderTarget?.Dispose();
+                m_DownsampledRT?.Dispose();
+                m_SceneRT?.Dispose();
+                m_quadVertDecl?.Dispose();
+                m_quadVB?.Dispose();
+                m_fullscreenQuadVB?.Dispose();
                 PreCacheResources();
             }
             return result;
@@ -1406,7 +1413,7 @@ namespace TentacleUprising
             Light tmp = null;
             foreach (Light light in m_allLights)
             {
-                if (light.Name == name)
+                if (light != null && light.Name == name)
                 {
                     tmp = light;
                     break;
