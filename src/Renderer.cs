@@ -287,6 +287,10 @@ namespace TentacleUprising
             // XNA fell back to no multisampling where the display had none; MonoGame's DesktopGL
             // fails to create the device there instead (software GL under Xvfb), so none is asked.
             m_deviceManager.PreferMultiSampling = false;
+            // MonoGame clears the back buffer each time it is set again after a render target
+            // unless its contents are preserved; RenderGlow adds to what the edge pass drew there.
+            m_deviceManager.PreparingDeviceSettings += (sender, e) =>
+                e.GraphicsDeviceInformation.PresentationParameters.RenderTargetUsage = RenderTargetUsage.PreserveContents;
         }
         public bool SetDisplayMode(int width, int height, bool fullscreen, bool reset)
         {
@@ -321,7 +325,14 @@ namespace TentacleUprising
                 MainCamera.Aspect = newMode.AspectRatio;
                 CurrentCamera.Aspect = newMode.AspectRatio;
                 // The render targets and vertex buffers were sized for the old back buffer, so
-                // they are all recreated at the new size after ApplyChanges.
+                // they are all disposed and recreated at the new size after ApplyChanges.
+                m_spriteBatch?.Dispose();
+                m_ScratchRenderTarget?.Dispose();
+                m_DownsampledRT?.Dispose();
+                m_SceneRT?.Dispose();
+                m_quadVertDecl?.Dispose();
+                m_quadVB?.Dispose();
+                m_fullscreenQuadVB?.Dispose();
                 PreCacheResources();
             }
             return result;
@@ -1201,7 +1212,14 @@ namespace TentacleUprising
                 // Now send the blurred texture into the main scene (additive blending on the
                 // destination gives the glow effect)
                 m_deviceManager.GraphicsDevice.SetRenderTarget(null);
-                m_deviceManager.GraphicsDevice.Clear(Color.Black);
+                // At High the edge pass has drawn the scene on the back buffer; otherwise it is
+                // only in m_SceneRT, and is copied there first.
+                if (Options.ToonDetail != DetailLevel.High)
+                {
+                    m_spriteBatch.Begin(SpriteSortMode.Immediate, BlendState.Opaque);
+                    m_spriteBatch.Draw(m_SceneRT, Vector2.Zero, Color.White);
+                    m_spriteBatch.End();
+                }
                 // A destination factor of One adds the glow to what is already in the target.
                 m_deviceManager.GraphicsDevice.BlendState = BlendState.Additive;
 
@@ -1395,7 +1413,7 @@ namespace TentacleUprising
             Light tmp = null;
             foreach (Light light in m_allLights)
             {
-                if (light.Name == name)
+                if (light != null && light.Name == name)
                 {
                     tmp = light;
                     break;
